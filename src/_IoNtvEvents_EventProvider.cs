@@ -1,0 +1,103 @@
+namespace NTVEVENTLib
+{
+    using System;
+    using System.Collections;
+    using System.Reflection;
+    using System.Runtime.InteropServices;
+    using System.Runtime.InteropServices.ComTypes;
+    using System.Threading;
+    internal sealed partial class _IoNtvEvents_EventProvider : _IoNtvEvents_Event, IDisposable
+    {
+        private IConnectionPoint m_ConnectionPoint;
+        private IConnectionPointContainer m_ConnectionPointContainer;
+        private ArrayList m_aEventSinkHelpers;
+        /// <summary>
+        /// Called lazily from the first add, and again after the last handler is removed, so a
+        /// connection point is held only while at least one sink is advised.
+        /// </summary>
+        private void Init()
+        {
+            IConnectionPoint ppCP=null;
+            Guid riid=new Guid(new byte[] {0x6c, 0x90, 0xdd, 0x86, 0x45, 100, 0xfd, 0x43, 0xa2, 0xe7, 10, 0x6f, 0x74, 0xec, 0x6a, 1});
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
+            this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+            this.m_aEventSinkHelpers = new ArrayList();
+        }
+
+        public event _IoNtvEvents_NtvEventEventHandler NtvEvent
+        {
+            add
+            {
+                // Locking on the instance serializes add and remove, keeping the helper list and
+                // connection point consistent with each other.
+                Monitor.Enter(this);
+                try
+                {
+                    if (this.m_ConnectionPoint == null)
+                    {
+                        this.Init();
+                    }
+                    _IoNtvEvents_SinkHelper helper = new _IoNtvEvents_SinkHelper();
+                    int pdwCookie=0;
+                    this.m_ConnectionPoint.Advise(helper, out pdwCookie);
+                    // The cookie is kept so remove can Unadvise exactly this sink.
+                    helper.m_dwCookie = pdwCookie;
+                    helper.m_NtvEventDelegate = value;
+                    this.m_aEventSinkHelpers.Add(helper);
+                }
+                finally
+                {
+                    Monitor.Exit(this);
+                }
+            }
+            remove
+            {
+                Monitor.Enter(this);
+                try
+                {
+                    if (this.m_aEventSinkHelpers != null)
+                    {
+                        int count = this.m_aEventSinkHelpers.Count;
+                        for (int i = 0; i < count; i++)
+                        {
+                            _IoNtvEvents_SinkHelper helper = (_IoNtvEvents_SinkHelper) this.m_aEventSinkHelpers[i];
+                            // Only the first matching helper is removed, so a handler added twice
+                            // needs two removes.
+                            if ((helper.m_NtvEventDelegate != null) && helper.m_NtvEventDelegate.Equals(value))
+                            {
+                                this.m_aEventSinkHelpers.RemoveAt(i);
+                                this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                // count was read before RemoveAt, so 1 means the list is now
+                                // empty; nulling both fields makes the next add run Init again.
+                                if (count == 1)
+                                {
+                                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                    this.m_ConnectionPoint = null;
+                                    this.m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+                finally
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        public _IoNtvEvents_EventProvider(object scc)
+        {
+            this.m_ConnectionPointContainer = (IConnectionPointContainer) scc;
+        }
+
+        public void Dispose()
+        {
+            // Reflection dispatches virtually, so this instance's finalizer runs; suppressing
+            // afterwards keeps it from running twice.
+            typeof(object).GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, null);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
