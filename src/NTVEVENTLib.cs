@@ -22,6 +22,28 @@ namespace NTVEVENTLib
         [DispId(2)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void Init();
+        
+        public virtual extern event _IoNtvEvents_NtvEventEventHandler NtvEvent;
+    }
+    
+    /// <summary>
+    ///oNtv
+    ///</summary>
+    [ComImport()]
+    [Guid("1C6793D0-D8D7-459C-B3F7-705AF7BA8DC9")]
+    [CoClass(typeof(oNtvClass))]
+    public interface oNtv : IoNtv, _IoNtvEvents_Event
+    {
+    }
+    
+    /// <summary>
+    ///cEvent
+    ///</summary>
+    [ComImport()]
+    [Guid("BE97425D-2747-43E7-A42C-42609384C874")]
+    [CoClass(typeof(cEventClass))]
+    public interface cEvent : IcEvent
+    {
     }
     
     /// <summary>
@@ -113,6 +135,18 @@ namespace NTVEVENTLib
         [DispId(4)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void WaitForOneEvent(ref int Status, ref byte TheBuffer);
+    }
+    
+    /// <summary>
+    /// Managed event interface of _IoNtvEvents; its attribute names the provider that the runtime
+    /// creates to wire NtvEvent handlers to the connection point.
+    /// </summary>
+    [ComEventInterface(typeof(_IoNtvEvents), typeof(_IoNtvEvents_EventProvider))]
+    [ComVisible(false)]
+    public interface _IoNtvEvents_Event
+    {
+        
+        event _IoNtvEvents_NtvEventEventHandler NtvEvent;
     }
     
     [ComVisible(false)]

@@ -92,6 +92,33 @@ namespace NTVEVENTLib
             this.m_ConnectionPointContainer = (IConnectionPointContainer) scc;
         }
 
+        /// <summary>
+        /// Unadvises every sink still held and releases the connection point; it runs on the
+        /// finalizer thread, so an exception here is dropped.
+        /// </summary>
+        ~_IoNtvEvents_EventProvider()
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_IoNtvEvents_SinkHelper helper in this.m_aEventSinkHelpers)
+                    {
+                        this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
         public void Dispose()
         {
             // Reflection dispatches virtually, so this instance's finalizer runs; suppressing
