@@ -1,7 +1,6 @@
 namespace NTVEVENTLib.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.Reflection;
     using System.Runtime.InteropServices;
     using System.Text;
@@ -66,34 +65,30 @@ namespace NTVEVENTLib.Tests
         {
             oNtv ntv = new oNtv();
             _IoNtvEvents_Event provider = EventsOf(ntv);
-            Dictionary<string, int> calls = new Dictionary<string, int> { { "A", 0 }, { "B", 0 } };
-            _IoNtvEvents_NtvEventEventHandler a = (ref byte text) => calls["A"]++;
-            _IoNtvEvents_NtvEventEventHandler b = (ref byte text) => calls["B"]++;
-            _IoNtvEvents_NtvEventEventHandler never = (ref byte text) => { };
+            int countA = 0;
+            int countB = 0;
+            _IoNtvEvents_NtvEventEventHandler a = (ref byte text) => countA++;
+            _IoNtvEvents_NtvEventEventHandler b = (ref byte text) => countB++;
             byte[] buffer = new byte[1];
-            Action call = () =>
+            Func<int[]> call = () =>
             {
-                calls["A"] = calls["B"] = 0;
+                countA = countB = 0;
                 ntv.NtvMethod(ref buffer[0]);
+                return new[] { countA, countB };
             };
             provider.NtvEvent += a;
             provider.NtvEvent += b;
             provider.NtvEvent += a;
-            call();
-            Assert.Equal(new[] { 2, 1 }, new[] { calls["A"], calls["B"] });
+            Assert.Equal(new[] { 2, 1 }, call());
             provider.NtvEvent -= a;
-            call();
-            Assert.Equal(new[] { 1, 1 }, new[] { calls["A"], calls["B"] });
-            provider.NtvEvent -= never;
-            call();
-            Assert.Equal(new[] { 1, 1 }, new[] { calls["A"], calls["B"] });
+            Assert.Equal(new[] { 1, 1 }, call());
+            provider.NtvEvent -= (ref byte text) => { };
+            Assert.Equal(new[] { 1, 1 }, call());
             provider.NtvEvent -= a;
             provider.NtvEvent -= b;
-            call();
-            Assert.Equal(new[] { 0, 0 }, new[] { calls["A"], calls["B"] });
+            Assert.Equal(new[] { 0, 0 }, call());
             provider.NtvEvent += b;
-            call();
-            Assert.Equal(new[] { 0, 1 }, new[] { calls["A"], calls["B"] });
+            Assert.Equal(new[] { 0, 1 }, call());
             ((IDisposable) provider).Dispose();
         }
 
