@@ -17,10 +17,8 @@ namespace NTVEVENTLib
         /// </summary>
         private void Init()
         {
-            IConnectionPoint ppCP=null;
-            Guid riid=new Guid(new byte[] {0x6c, 0x90, 0xdd, 0x86, 0x45, 100, 0xfd, 0x43, 0xa2, 0xe7, 10, 0x6f, 0x74, 0xec, 0x6a, 1});
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
-            this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+            Guid riid = typeof(_IoNtvEvents).GUID;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
