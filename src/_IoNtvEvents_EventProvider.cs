@@ -36,10 +36,8 @@ namespace NTVEVENTLib
                         this.Init();
                     }
                     _IoNtvEvents_SinkHelper helper = new _IoNtvEvents_SinkHelper();
-                    int pdwCookie=0;
-                    this.m_ConnectionPoint.Advise(helper, out pdwCookie);
                     // The cookie is kept so remove can Unadvise exactly this sink.
-                    helper.m_dwCookie = pdwCookie;
+                    this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_NtvEventDelegate = value;
                     this.m_aEventSinkHelpers.Add(helper);
                 }
