@@ -179,7 +179,7 @@ namespace NTVEVENTLib
         {
             // A notification that arrives before a handler is attached, or after it is removed, is
             // dropped here rather than failing the native caller.
-            if ((this.m_NtvEventDelegate != null))
+            if (this.m_NtvEventDelegate != null)
             {
                 // Passes the caller's byte by reference, so any change a handler makes to it is
                 // visible to the native code that raised the event.

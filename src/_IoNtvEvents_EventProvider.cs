@@ -6,7 +6,7 @@ namespace NTVEVENTLib
     using System.Runtime.InteropServices;
     using System.Runtime.InteropServices.ComTypes;
     using System.Threading;
-    internal sealed partial class _IoNtvEvents_EventProvider : _IoNtvEvents_Event, IDisposable
+    internal sealed class _IoNtvEvents_EventProvider : _IoNtvEvents_Event, IDisposable
     {
         private IConnectionPoint m_ConnectionPoint;
         private IConnectionPointContainer m_ConnectionPointContainer;
